@@ -1,0 +1,87 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using CrystalDecisions.CrystalReports.Engine;
+using CrystalDecisions.Shared;
+using CrystalDecisions.Windows.Forms;
+using Microsoft.Win32;
+
+namespace cr_sample_view_cpp_net05
+{
+	public delegate void ResizeEnd();
+
+	public class Form1 : Form
+	{
+		public ReportDocument m_rd;
+
+		private CrystalReportViewer boCrystalReportViewer;
+
+		private ReportDocument boReportDocument;
+
+		private Container components;
+
+		private ReportDocument rd;
+
+		private void ReleaseReport()
+		{
+			m_rd.Close();
+			IDisposable disposable = m_rd;
+			if (disposable != null)
+			{
+				disposable.Dispose();
+			}
+			boCrystalReportViewer.ReportSource = null;
+			IDisposable disposable2 = boCrystalReportViewer;
+			if (disposable2 != null)
+			{
+				disposable2.Dispose();
+			}
+			boCrystalReportViewer = null;
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			if (components != null)
+			{
+				IDisposable disposable3 = components;
+				if (disposable3 != null)
+				{
+					disposable3.Dispose();
+				}
+			}
+		}
+
+		private void Form1_Load(object sender, EventArgs e)
+		{
+		}
+
+		private void Form1_ResizeEnd(object sender, EventArgs e)
+		{
+			int num = base.Size.Height;
+			Size size = base.Size;
+			int width = size.Width;
+			Registry.SetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "h", (object)num);
+			Registry.SetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "w", (object)width);
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (!disposing)
+			{
+				base.Dispose(disposing: false);
+				return;
+			}
+			try
+			{
+				ReleaseReport();
+			}
+			finally
+			{
+				base.Dispose(disposing: true);
+			}
+		}
+	}
+}
