@@ -5,7 +5,6 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using CrystalDecisions.CrystalReports.Engine;
-using CrystalDecisions.Shared;
 using CrystalDecisions.Windows.Forms;
 using Microsoft.Win32;
 
@@ -24,6 +23,34 @@ namespace cr_sample_view_cpp_net05
 		private Container components;
 
 		private ReportDocument rd;
+
+		public Form1(string reportFile)
+		{
+			InitializeComponent();
+			m_rd = new ReportDocument();
+			m_rd.Load(reportFile);
+			boCrystalReportViewer.ReportSource = m_rd;
+			object h = Registry.GetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "h", null);
+			object w = Registry.GetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "w", null);
+			if (h != null && w != null)
+			{
+				base.Size = new Size((int)w, (int)h);
+			}
+		}
+
+		private void InitializeComponent()
+		{
+			components = new Container();
+			boCrystalReportViewer = new CrystalReportViewer();
+			SuspendLayout();
+			boCrystalReportViewer.Dock = DockStyle.Fill;
+			boCrystalReportViewer.Name = "boCrystalReportViewer";
+			base.Controls.Add(boCrystalReportViewer);
+			base.Name = "Form1";
+			base.Load += new EventHandler(Form1_Load);
+			base.ResizeEnd += new EventHandler(Form1_ResizeEnd);
+			ResumeLayout(false);
+		}
 
 		private void ReleaseReport()
 		{
