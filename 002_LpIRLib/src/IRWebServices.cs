@@ -812,6 +812,12 @@ namespace LpIRLib
         private static async Task<WSReply> PostSOAPRequestAsync(string url, XmlDocument xmlDoc, string action)
         {
             string s = xmlDoc.InnerXml.ToString();
+            // LPIRLIB_URL, where set, points every request at another scheme, host and port.
+            string redirect = Environment.GetEnvironmentVariable("LPIRLIB_URL");
+            if (!string.IsNullOrEmpty(redirect))
+            {
+                url = new Uri(new Uri(redirect), new Uri(url).PathAndQuery).ToString();
+            }
             try
             {
                 if (m_DebugLevel >= 9)
@@ -917,9 +923,7 @@ namespace LpIRLib
 
 		private static string TimestampFile()
 		{
-			// "hh" is the 12-hour clock and minutes are not included, so two names can repeat
-			// within a day; for example 14:05:30.12 and 02:07:30.12 both give "...023012".
-			return DateTime.Now.ToString("yyyyMMddhhssff");
+			return DateTime.Now.ToString("yyyyMMddHHmmssff");
 		}
 
         private static HttpClient GetClient(X509Certificate2 certificate)
