@@ -74,6 +74,7 @@ namespace LpIRLib
             // Öppna loggfilen om debug > 9
             if (m_DebugLevel >= 9)
             {
+                m_logWriter?.Dispose();
                 m_logWriter = File.AppendText(System.IO.Path.GetTempPath() + "Logg" + TimestampFile() + ".log");
                 m_logWriter.AutoFlush = true;
             }
@@ -177,12 +178,11 @@ namespace LpIRLib
                 anmalan = TypAvAnmalan.SeparatAnmalan;
             }
             // Signera meddelandet
-            if (string.IsNullOrEmpty(m_Certificate) || string.IsNullOrEmpty(m_Key))
+            if (string.IsNullOrEmpty(m_Certificate) || (m_CertType != 0 && string.IsNullOrEmpty(m_Key)))
             {
                 rv = "003 - Kunde inte signera filen: Certifikat eller nyckel saknas";
-                // A missing certificate name or key is checked before signing, so signing never
-                // runs with empty inputs; note that for certificate type 0 the key is unused yet
-                // still required here.
+                // A missing certificate name, or a missing key where the certificate type reads
+                // one, is checked before signing; the p12 file of type 0 holds its own key.
                 return (rv);
             }
             // SignReports throws rather than returning null on every failure it detects, so errors
@@ -912,7 +912,7 @@ namespace LpIRLib
         public static string SendStatusTest(string Timestamp, int DeliveryDataType, string DeliveryId, bool ProductionEnvironment, string Code, string Svarsfilnamn)
         {
             string error = "";
-            var retur = GetDeliveryDataStatus("https://ws.tulorekisteri.fi/20170526/StatusService.svc", Timestamp, DeliveryDataType, DeliveryId, ProductionEnvironment, "", "", Svarsfilnamn, ref error);
+            var retur = GetDeliveryDataStatus("https://ws.tulorekisteri.fi/20170526/StatusService.svc", Timestamp, DeliveryDataType, DeliveryId, ProductionEnvironment, Code, Code, Svarsfilnamn, ref error);
             return retur.HttpStatusMessage;
         }
 

@@ -97,6 +97,8 @@ public class IRWebServicesTests : IClassFixture<IncomesRegisterFixture>
 
         IRWebServices.InitialiseCert(0, "", "", fixture.P12File, "secret");
         Assert.StartsWith("003 ", IRWebServices.SendReports(WageReport(), ""));
+        IRWebServices.InitialiseCert(0, "p12", "", fixture.P12File, "secret");
+        Assert.StartsWith("000 OK ", IRWebServices.SendReports(WageReport(), ""));
     }
 
     [Fact]
