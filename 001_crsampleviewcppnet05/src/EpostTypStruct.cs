@@ -11,12 +11,12 @@ internal struct EpostTypStruct
 	[SpecialName]
 	public unsafe static void MarshalCopy(EpostTypStruct* destination, EpostTypStruct* source)
 	{
-		Module1.bmxy(destination, source);
+		Module1.CopyEpostTypStruct(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(EpostTypStruct* value)
 	{
-		Module1.bmxz(value);
+		Module1.DestroyEpostTypStruct(value);
 	}
 }

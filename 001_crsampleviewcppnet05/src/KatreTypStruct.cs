@@ -11,12 +11,12 @@ internal struct KatreTypStruct
 	[SpecialName]
 	public unsafe static void MarshalCopy(KatreTypStruct* destination, KatreTypStruct* source)
 	{
-		Module1.bhws(destination, source);
+		Module1.CopyKatreTypStruct(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(KatreTypStruct* value)
 	{
-		Module1.bhwt(value);
+		Module1.DestroyKatreTypStruct(value);
 	}
 }

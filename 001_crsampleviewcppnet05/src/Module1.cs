@@ -4,72 +4,72 @@
 /// </summary>
 internal static class Module1
 {
-	internal unsafe static void bmxy(EpostTypStruct* destination, EpostTypStruct* source)
+	internal unsafe static void CopyEpostTypStruct(EpostTypStruct* destination, EpostTypStruct* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bmxz(EpostTypStruct* value)
+	internal unsafe static void DestroyEpostTypStruct(EpostTypStruct* value)
 	{
 		*value = default(EpostTypStruct);
 	}
 
-	internal unsafe static void bhws(KatreTypStruct* destination, KatreTypStruct* source)
+	internal unsafe static void CopyKatreTypStruct(KatreTypStruct* destination, KatreTypStruct* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bhwt(KatreTypStruct* value)
+	internal unsafe static void DestroyKatreTypStruct(KatreTypStruct* value)
 	{
 		*value = default(KatreTypStruct);
 	}
 
-	internal unsafe static void bhwp(OanmTypStruct* destination, OanmTypStruct* source)
+	internal unsafe static void CopyOanmTypStruct(OanmTypStruct* destination, OanmTypStruct* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bhwq(OanmTypStruct* value)
+	internal unsafe static void DestroyOanmTypStruct(OanmTypStruct* value)
 	{
 		*value = default(OanmTypStruct);
 	}
 
-	internal unsafe static void bmxu(STCExtraTypStruct* destination, STCExtraTypStruct* source)
+	internal unsafe static void CopySTCExtraTypStruct(STCExtraTypStruct* destination, STCExtraTypStruct* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bmxv(STCExtraTypStruct* value)
+	internal unsafe static void DestroySTCExtraTypStruct(STCExtraTypStruct* value)
 	{
 		*value = default(STCExtraTypStruct);
 	}
 
-	internal unsafe static void bmxj(StatistikuppdatTypStruct* destination, StatistikuppdatTypStruct* source)
+	internal unsafe static void CopyStatistikuppdatTypStruct(StatistikuppdatTypStruct* destination, StatistikuppdatTypStruct* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bmxk(StatistikuppdatTypStruct* value)
+	internal unsafe static void DestroyStatistikuppdatTypStruct(StatistikuppdatTypStruct* value)
 	{
 		*value = default(StatistikuppdatTypStruct);
 	}
 
-	internal unsafe static void bmhf(Transactions* destination, Transactions* source)
+	internal unsafe static void CopyTransactions(Transactions* destination, Transactions* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bmya(Transactions* value)
+	internal unsafe static void DestroyTransactions(Transactions* value)
 	{
 		*value = default(Transactions);
 	}
 
-	internal unsafe static void bmhi(XMLTransactions* destination, XMLTransactions* source)
+	internal unsafe static void CopyXMLTransactions(XMLTransactions* destination, XMLTransactions* source)
 	{
 		*destination = *source;
 	}
 
-	internal unsafe static void bmyb(XMLTransactions* value)
+	internal unsafe static void DestroyXMLTransactions(XMLTransactions* value)
 	{
 		*value = default(XMLTransactions);
 	}

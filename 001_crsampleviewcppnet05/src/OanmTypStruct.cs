@@ -12,12 +12,12 @@ internal struct OanmTypStruct
 	[SpecialName]
 	public unsafe static void MarshalCopy(OanmTypStruct* destination, OanmTypStruct* source)
 	{
-		Module1.bhwp(destination, source);
+		Module1.CopyOanmTypStruct(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(OanmTypStruct* value)
 	{
-		Module1.bhwq(value);
+		Module1.DestroyOanmTypStruct(value);
 	}
 }

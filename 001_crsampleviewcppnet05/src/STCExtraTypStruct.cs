@@ -12,12 +12,12 @@ internal struct STCExtraTypStruct
 	[SpecialName]
 	public unsafe static void MarshalCopy(STCExtraTypStruct* destination, STCExtraTypStruct* source)
 	{
-		Module1.bmxu(destination, source);
+		Module1.CopySTCExtraTypStruct(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(STCExtraTypStruct* value)
 	{
-		Module1.bmxv(value);
+		Module1.DestroySTCExtraTypStruct(value);
 	}
 }

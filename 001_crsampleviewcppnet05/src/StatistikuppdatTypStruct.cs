@@ -12,12 +12,12 @@ internal struct StatistikuppdatTypStruct
 	[SpecialName]
 	public unsafe static void MarshalCopy(StatistikuppdatTypStruct* destination, StatistikuppdatTypStruct* source)
 	{
-		Module1.bmxj(destination, source);
+		Module1.CopyStatistikuppdatTypStruct(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(StatistikuppdatTypStruct* value)
 	{
-		Module1.bmxk(value);
+		Module1.DestroyStatistikuppdatTypStruct(value);
 	}
 }

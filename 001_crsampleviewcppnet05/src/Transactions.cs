@@ -13,12 +13,12 @@ internal struct Transactions
 	[SpecialName]
 	public unsafe static void MarshalCopy(Transactions* destination, Transactions* source)
 	{
-		Module1.bmhf(destination, source);
+		Module1.CopyTransactions(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(Transactions* value)
 	{
-		Module1.bmya(value);
+		Module1.DestroyTransactions(value);
 	}
 }

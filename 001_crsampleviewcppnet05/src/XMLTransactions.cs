@@ -13,12 +13,12 @@ internal struct XMLTransactions
 	[SpecialName]
 	public unsafe static void MarshalCopy(XMLTransactions* destination, XMLTransactions* source)
 	{
-		Module1.bmhi(destination, source);
+		Module1.CopyXMLTransactions(destination, source);
 	}
 
 	[SpecialName]
 	public unsafe static void MarshalDestroy(XMLTransactions* value)
 	{
-		Module1.bmyb(value);
+		Module1.DestroyXMLTransactions(value);
 	}
 }
