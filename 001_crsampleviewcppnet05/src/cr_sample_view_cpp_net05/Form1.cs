@@ -55,29 +55,14 @@ namespace cr_sample_view_cpp_net05
 		private void ReleaseReport()
 		{
 			m_rd.Close();
-			IDisposable disposable = m_rd;
-			if (disposable != null)
-			{
-				disposable.Dispose();
-			}
+			m_rd.Dispose();
 			boCrystalReportViewer.ReportSource = null;
-			IDisposable disposable2 = boCrystalReportViewer;
-			if (disposable2 != null)
-			{
-				disposable2.Dispose();
-			}
+			boCrystalReportViewer.Dispose();
 			boCrystalReportViewer = null;
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			GC.Collect();
-			if (components != null)
-			{
-				IDisposable disposable3 = components;
-				if (disposable3 != null)
-				{
-					disposable3.Dispose();
-				}
-			}
+			components?.Dispose();
 		}
 
 		private void Form1_Load(object sender, EventArgs e)
@@ -86,11 +71,8 @@ namespace cr_sample_view_cpp_net05
 
 		private void Form1_ResizeEnd(object sender, EventArgs e)
 		{
-			int num = base.Size.Height;
-			Size size = base.Size;
-			int width = size.Width;
-			Registry.SetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "h", (object)num);
-			Registry.SetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "w", (object)width);
+			Registry.SetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "h", base.Size.Height);
+			Registry.SetValue("HKEY_CURRENT_USER\\Software\\Norvotra Lön\\Norvotra Lön\\CRViewer", "w", base.Size.Width);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
