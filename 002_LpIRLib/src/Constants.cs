@@ -2,10 +2,6 @@ namespace LpIRLib
 {
     internal static class Constants
     {
-        /// <summary>
-        /// These values repeat the addresses written directly into IRWebServices, so a change must
-        /// be made in both places.
-        /// </summary>
         public const string echoURL = "https://ws.tulorekisteri.fi/20170526/EchoService.svc";
         public const string wageReportURL = "https://ws.tulorekisteri.fi/20170526/WageReportService.svc";
         public const string summaryReportURL = "https://ws.tulorekisteri.fi/20170526/PayerSummaryReportService.svc";

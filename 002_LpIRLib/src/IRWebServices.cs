@@ -129,7 +129,6 @@ namespace LpIRLib
                 xmlDoc.Save(filnamn);
             }
 
-            string sign = xmlDoc.ToString();
             return Task.Run(async () =>
             {
                 return await PostSOAPRequestAsync("https://ws-testi-2.tulorekisteri.fi/20170526/EchoService.svc", xmlDoc, "SendEcho");
@@ -203,7 +202,7 @@ namespace LpIRLib
             // nothing is sent and the default "999" string is returned.
             if (anmalan == TypAvAnmalan.Loneanmalan)
             {
-                retur = SendAnyReports(xmlDoc, "https://ws.tulorekisteri.fi/20170526/WageReportService.svc", "SendWageReports", ref error);
+                retur = SendAnyReports(xmlDoc, Constants.wageReportURL, "SendWageReports", ref error);
                 if (retur.DeliveryErrors.Count == 0)
                 {
                     // The delivery id in the result comes from the shared static field set by
@@ -219,7 +218,7 @@ namespace LpIRLib
             }
             else if (anmalan == TypAvAnmalan.SeparatAnmalan)
             {
-                retur = SendAnyReports(xmlDoc, "https://ws.tulorekisteri.fi/20170526/PayerSummaryReportService.svc", "SendPayerSummaryReports", ref error);
+                retur = SendAnyReports(xmlDoc, Constants.summaryReportURL, "SendPayerSummaryReports", ref error);
                 if (retur.DeliveryErrors.Count == 0)
                 {
                     rv = "000 OK " + m_IRDeliveryId;
@@ -231,7 +230,7 @@ namespace LpIRLib
             }
             else if (anmalan == TypAvAnmalan.Formansanmalan)
             {
-                retur = SendAnyReports(xmlDoc, "https://ws.tulorekisteri.fi/20170526/BenefitReportService.svc", "SendBenefitReports", ref error);
+                retur = SendAnyReports(xmlDoc, Constants.benefitReportURL, "SendBenefitReports", ref error);
                 if (retur.DeliveryErrors.Count == 0)
                 {
                     rv = "000 OK " + m_IRDeliveryId;
@@ -256,13 +255,13 @@ namespace LpIRLib
             WSReply result;
             string error = "";
             string rv = "999 - Odefinierat fel";
-            string URL = "https://ws.tulorekisteri.fi/20170526/StatusService.svc";
+            string URL = Constants.statusServiceURL;
 
 			if (m_DebugLevel >= 9)
 			{
 				Logga("QueryStatus " + IRDeliveryId);
 			}
-            result = GetDeliveryDataStatus(URL, Timestamp(), DeliveryDataType, IRDeliveryId, true, m_Owner, m_Sender, Svarsfilnamn, ref error);
+            result = GetDeliveryDataStatus(URL, Timestamp(), DeliveryDataType, IRDeliveryId, Constants.productionEnvironment, m_Owner, m_Sender, Svarsfilnamn, ref error);
 			// Status 2 is treated as "still processing" and status 3 as finished; every other
 			// value, including 0 when no status element was found, falls into the error branch.
 			if (result.returnCode == 2)
@@ -446,11 +445,6 @@ namespace LpIRLib
             xmlDoc.LoadXml(result.Result.payload);
             XmlNodeList tList;
 
-            tList = xmlDoc.GetElementsByTagName("IRResponseId");
-            if (tList.Count > 0)
-            {
-                var irresponce = tList[0].InnerXml;
-            }
             tList = xmlDoc.GetElementsByTagName("IRDeliveryId");
             if (tList.Count > 0)
             {
@@ -553,12 +547,12 @@ namespace LpIRLib
             statusSvar.returnCode = 99;
 
             // Nu ska allt läsas i ordning eftersom Skatteverket har nesested data i en nested data i somliga svar.
-            XmlDocument ET = new XmlDocument();
-            ET.LoadXml(result.Result.payload);
+            XmlDocument reply = new XmlDocument();
+            reply.LoadXml(result.Result.payload);
 
             // The first child of the SOAP Body is the status response itself; it is copied into
             // its own document so the saved answer file holds only that element.
-            var docblock = ET.SelectNodes("//*[local-name() = 'Body']")[0].FirstChild;
+            var docblock = reply.SelectNodes("//*[local-name() = 'Body']")[0].FirstChild;
 
             XmlDocument doc = new XmlDocument();
             doc.InnerXml = docblock.OuterXml;
@@ -581,7 +575,7 @@ namespace LpIRLib
 
 
             XmlNodeList tList;
-            tList = ET.GetElementsByTagName("DeliveryDataStatus");
+            tList = reply.GetElementsByTagName("DeliveryDataStatus");
             if (tList.Count > 0)
             {
                 m_DeliveryDataStatus = tList[0].InnerXml;
@@ -601,7 +595,7 @@ namespace LpIRLib
             // statuses 1 and 2 return an empty list.
             if (statusSvar.returnCode == 0 || statusSvar.returnCode > 2 || statusSvar.HttpStatusCode == System.Net.HttpStatusCode.InternalServerError)
             {
-                foreach (XmlNode item in ET.SelectNodes("descendant::DeliveryErrors"))
+                foreach (XmlNode item in reply.SelectNodes("descendant::DeliveryErrors"))
                 {
                     XmlNode node = item.SelectSingleNode("ErrorInfo");
                     if (node != null)
@@ -611,7 +605,7 @@ namespace LpIRLib
                         statusSvar.DeliveryErrors.Add(errorcode + " " + errormessage);
                     }
                 }
-                foreach (XmlNode item in ET.SelectNodes("descendant::ItemErrors"))
+                foreach (XmlNode item in reply.SelectNodes("descendant::ItemErrors"))
                 {
                     XmlNode node = item.SelectSingleNode("ErrorInfo");
                     if (node != null)
@@ -622,10 +616,10 @@ namespace LpIRLib
                     }
                 }
 
-				var xnsm = new XmlNamespaceManager(ET.NameTable);
+				var xnsm = new XmlNamespaceManager(reply.NameTable);
 				xnsm.AddNamespace("soap", "http://schemas.xmlsoap.org/soap/envelope/");
 
-                foreach (XmlNode item in ET.SelectNodes("/soap:Envelope/soap:Body/*", xnsm))
+                foreach (XmlNode item in reply.SelectNodes("/soap:Envelope/soap:Body/*", xnsm))
                 {
                     if (item.Name == "s:Fault")
                     {
@@ -649,20 +643,20 @@ namespace LpIRLib
         {
             X509Certificate2 certificate = null;
 
-            string inn;
+            string keyText;
             switch (CertType)
             {
                 case 0:
                     // P12 certifikatet läses från p12-filen
-                    X509Certificate2Collection xx = new X509Certificate2Collection();
+                    X509Certificate2Collection certificates = new X509Certificate2Collection();
                     // PersistKeySet keeps the imported private key available after the collection
                     // goes away, which signing needs later.
-                    xx.Import(m_P12File, m_P12Password, X509KeyStorageFlags.PersistKeySet);
-                    X509Certificate2Enumerator enulator = xx.GetEnumerator();
+                    certificates.Import(m_P12File, m_P12Password, X509KeyStorageFlags.PersistKeySet);
+                    X509Certificate2Enumerator enumerator = certificates.GetEnumerator();
 
-                    while (enulator.MoveNext())
+                    while (enumerator.MoveNext())
                     {
-                        X509Certificate2 x509 = enulator.Current;
+                        X509Certificate2 x509 = enumerator.Current;
 
                         // Write the subject and issuer:
                         Console.WriteLine("Subject is: '{0}'", x509.Subject);
@@ -674,11 +668,11 @@ namespace LpIRLib
                     break;
                 case 1:
                     // Certifikatet, x.509, och associerade nyckeln PEM läses från filer
-                    inn = System.IO.File.ReadAllText(Key);
+                    keyText = System.IO.File.ReadAllText(Key);
                     // For type 1 both arguments are file paths: the PEM certificate and its key
                     // are read as text here.
-                    ICertificateProvider aa = new CertificateFromFileProvider(System.IO.File.ReadAllText(Certificate), inn, false, null);
-                    certificate = aa.Certificate;
+                    ICertificateProvider provider = new CertificateFromFileProvider(System.IO.File.ReadAllText(Certificate), keyText, false, null);
+                    certificate = provider.Certificate;
 
                     break;
                 default:
@@ -811,7 +805,7 @@ namespace LpIRLib
 
         private static async Task<WSReply> PostSOAPRequestAsync(string url, XmlDocument xmlDoc, string action)
         {
-            string s = xmlDoc.InnerXml.ToString();
+            string s = xmlDoc.InnerXml;
             // LPIRLIB_URL, where set, points every request at another scheme, host and port.
             string redirect = Environment.GetEnvironmentVariable("LPIRLIB_URL");
             if (!string.IsNullOrEmpty(redirect))
@@ -902,7 +896,6 @@ namespace LpIRLib
                 xmlDoc.Save(filnamn);
             }
 
-            string sign = xmlDoc.ToString();
             return Task.Run(async () =>
             {
                 return await PostSOAPRequestAsync("https://ws-testi-2.tulorekisteri.fi/20170526/WageReportService.svc", xmlDoc, "SendWageReports");
@@ -912,7 +905,7 @@ namespace LpIRLib
         public static string SendStatusTest(string Timestamp, int DeliveryDataType, string DeliveryId, bool ProductionEnvironment, string Code, string Svarsfilnamn)
         {
             string error = "";
-            var retur = GetDeliveryDataStatus("https://ws.tulorekisteri.fi/20170526/StatusService.svc", Timestamp, DeliveryDataType, DeliveryId, ProductionEnvironment, Code, Code, Svarsfilnamn, ref error);
+            var retur = GetDeliveryDataStatus(Constants.statusServiceURL, Timestamp, DeliveryDataType, DeliveryId, ProductionEnvironment, Code, Code, Svarsfilnamn, ref error);
             return retur.HttpStatusMessage;
         }
 
